@@ -95,7 +95,7 @@ public class ADSManager : MonoBehaviour
             interstitial_admob.Destroy();
         }
         catch (Exception) { }
-        interstitial_admob.LoadAd(request_admob);
+        RequestInterstitial();
     }
 
     /// <summary>
