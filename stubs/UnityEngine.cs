@@ -248,8 +248,12 @@ namespace UnityEngine
             r.at = r.steps.Current is WaitForSeconds w ? Time.time + w.seconds : 0;
         }
 
-        internal static void Send(MonoBehaviour m, string method) =>
-            Run(() => m.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.Invoke(m, null) != null);
+        /// <summary>Calls a script's method by name, as Unity calls Awake, Start, Update and Invoke's methods.</summary>
+        internal static void Send(MonoBehaviour m, string method) => Run(() =>
+        {
+            m.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.Invoke(m, null);
+            return true;
+        });
 
         // An exception in a script is logged and the frame goes on, as in Unity.
         static bool Run(Func<bool> step)
