@@ -69,9 +69,10 @@ public static class Host
         board.GearSlotPrefab = gear.gameObject;
 
         GameManager game = Add<GameManager>("GameManager");
-        game.TunnelPrefab = Add<SpriteRenderer>("Tunnel").gameObject;
-        game.TunnelPrefab.GetComponent<SpriteRenderer>().sprite = Blank("@");
-        game.TunnelPrefab.GetComponent<SpriteRenderer>().sortingOrder = 1;
+        SpriteRenderer tunnel = Add<SpriteRenderer>("Tunnel");
+        tunnel.sprite = Blank("@");
+        tunnel.sortingOrder = 1;
+        game.TunnelPrefab = tunnel.gameObject;
         game.SoundImage = Add<Image>("SoundButton");
         game.SoundOn = Blank("on");
         game.SoundOff = Blank("off");
