@@ -334,9 +334,9 @@ public class GameManager : MonoBehaviour
         Star2.sprite = StarOff;
         Star3.sprite = StarOff;
 
-        btn1.interactable = true;
-        btn2.interactable = true;
-        btn3.interactable = true;
+        btn1.interactable = false;
+        btn2.interactable = false;
+        btn3.interactable = false;
 
         GameOverPanel.SetActive(true);
 
