@@ -250,44 +250,43 @@ public class GameManager : MonoBehaviour
         List<Transform> cars = Board.instance.Slots.Where(x => x != null && x.GetComponent<Slot>().Type == (int)SlotType.Car).ToList();
         List<Transform> tunnels = Board.instance.Slots.Where(x => x != null && x.GetComponent<Slot>().Type == (int)SlotType.Tunel).ToList();
 
-        List<Transform> carFinded = new List<Transform>();
-        List<Transform> tunnelfinded = new List<Transform>();
+        List<Transform> foundTunnels = new List<Transform>();
+        List<Transform> foundCars = new List<Transform>();
 
         for (int i = 0; i < cars.Count; i++)
         {
             for (int k = 0; k < tunnels.Count; k++)
             {
-                // A car counts as arrived when its slot Pos equals a tunnel's Pos. The list names
-                // are swapped: carFinded holds tunnels and tunnelfinded holds cars.
+                // A car counts as arrived when its slot Pos equals a tunnel's Pos.
                 if (cars[i].GetComponent<Slot>().Pos == tunnels[k].GetComponent<Slot>().Pos)
                 {
                     // Contains checks stop a tunnel or car that matches more than once from
                     // getting two overlays or two shrink effects.
-                    if (!carFinded.Contains(tunnels[k]))
-                        carFinded.Add(tunnels[k]);
+                    if (!foundTunnels.Contains(tunnels[k]))
+                        foundTunnels.Add(tunnels[k]);
 
-                    if (!tunnelfinded.Contains(cars[i]))
-                        tunnelfinded.Add(cars[i]);
+                    if (!foundCars.Contains(cars[i]))
+                        foundCars.Add(cars[i]);
                 }
             }
         }
 
 
 
-        for (int i = 0; i < carFinded.Count; i++)
+        for (int i = 0; i < foundTunnels.Count; i++)
         {
             GameObject tunnel = Instantiate(TunnelPrefab);
             // The tunnel overlay is parented at local origin with unit scale, so it sits exactly
             // on top of the tunnel slot.
-            tunnel.transform.SetParent(carFinded[i]);
+            tunnel.transform.SetParent(foundTunnels[i]);
             tunnel.transform.localPosition = Vector3.zero;
             tunnel.transform.localRotation = Quaternion.Euler(Vector3.zero);
             tunnel.transform.localScale = Vector3.one;
         }
 
-        for (int i = 0; i < tunnelfinded.Count; i++)
+        for (int i = 0; i < foundCars.Count; i++)
         {
-            StartCoroutine(TunnelEffect(tunnelfinded[i]));
+            StartCoroutine(TunnelEffect(foundCars[i]));
         }
 
         // The panel opens after 1.2 s, which is after the 0.8 s shrink animation has finished.
@@ -408,7 +407,7 @@ public class GameManager : MonoBehaviour
         btn3.interactable = true;
     }
     #endregion
-    #region EVENS
+    #region EVENTS
     public void OnClickBtn(string _event)
     {
 
