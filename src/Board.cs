@@ -162,7 +162,7 @@ public class Board : MonoBehaviour
             SlotPositions.Add(Slots[i].position);
 
             // Down direction Gear
-            if (_level.Slots[i] == 6)
+            if (_level.Slots[i] == (int)SlotType.GearDown)
             {
                 GameObject Gear = Instantiate(GearSlotPrefab, Slots[i].transform.parent);
                 Gear.transform.localPosition = Slots[i].transform.localPosition;
@@ -171,7 +171,7 @@ public class Board : MonoBehaviour
                 Gear.name = Slots[i].name;
                 Gear.GetComponent<GearAction>().gearDirection = GearDirection.Down;
                 Gear.GetComponent<Slot>().Pos = i;
-                Gear.GetComponent<Slot>().Type = 6;
+                Gear.GetComponent<Slot>().Type = (int)SlotType.GearDown;
 
                 // Replacements are applied after the loop so Slots is not modified while it is
                 // indexed by i.
@@ -182,7 +182,7 @@ public class Board : MonoBehaviour
 
             }
             // Up direction Gear
-            else if (_level.Slots[i] == 5)
+            else if (_level.Slots[i] == (int)SlotType.GearUp)
             {
                 GameObject Gear = Instantiate(GearSlotPrefab, Slots[i].transform.parent);
                 Gear.transform.localPosition = Slots[i].transform.localPosition;
@@ -190,7 +190,7 @@ public class Board : MonoBehaviour
                 Gear.name = Slots[i].name;
                 Gear.GetComponent<GearAction>().gearDirection = GearDirection.Up;
                 Gear.GetComponent<Slot>().Pos = i;
-                Gear.GetComponent<Slot>().Type = 5;
+                Gear.GetComponent<Slot>().Type = (int)SlotType.GearUp;
 
                 changedSlotsList.Add(Gear.transform);
                 destroyList.Add(Slots[i].gameObject);
@@ -198,7 +198,7 @@ public class Board : MonoBehaviour
                 AllGears.Add(Gear.GetComponent<GearAction>());
             }
             // Right direction Gear
-            else if (_level.Slots[i] == 4)
+            else if (_level.Slots[i] == (int)SlotType.GearRight)
             {
                 GameObject Gear = Instantiate(GearSlotPrefab, Slots[i].transform.parent);
                 Gear.transform.localPosition = Slots[i].transform.localPosition;
@@ -206,7 +206,7 @@ public class Board : MonoBehaviour
                 Gear.name = Slots[i].name;
                 Gear.GetComponent<GearAction>().gearDirection = GearDirection.Right;
                 Gear.GetComponent<Slot>().Pos = i;
-                Gear.GetComponent<Slot>().Type = 4;
+                Gear.GetComponent<Slot>().Type = (int)SlotType.GearRight;
 
                 changedSlotsList.Add(Gear.transform);
                 destroyList.Add(Slots[i].gameObject);
@@ -214,7 +214,7 @@ public class Board : MonoBehaviour
                 AllGears.Add(Gear.GetComponent<GearAction>());
             }
             // Left direction Gear
-            else if (_level.Slots[i] == 3)
+            else if (_level.Slots[i] == (int)SlotType.GearLeft)
             {
                 GameObject Gear = Instantiate(GearSlotPrefab, Slots[i].transform.parent);
                 Gear.transform.localPosition = Slots[i].transform.localPosition;
@@ -222,7 +222,7 @@ public class Board : MonoBehaviour
                 Gear.name = Slots[i].name;
                 Gear.GetComponent<GearAction>().gearDirection = GearDirection.Left;
                 Gear.GetComponent<Slot>().Pos = i;
-                Gear.GetComponent<Slot>().Type = 3;
+                Gear.GetComponent<Slot>().Type = (int)SlotType.GearLeft;
 
                 changedSlotsList.Add(Gear.transform);
                 destroyList.Add(Slots[i].gameObject);
@@ -230,13 +230,13 @@ public class Board : MonoBehaviour
                 AllGears.Add(Gear.GetComponent<GearAction>());
             }
             // Car changed sprite
-            else if (_level.Slots[i] == 2)
+            else if (_level.Slots[i] == (int)SlotType.Car)
             {
                 Slots[i].GetComponent<SpriteRenderer>().sprite = GetSprite(_level.Slots[i]);
                 // Draws cars above the other tiles.
                 Slots[i].GetComponent<SpriteRenderer>().sortingOrder = 1010;
                 Slots[i].GetComponent<Slot>().Pos = i;
-                Slots[i].GetComponent<Slot>().Type = 2;
+                Slots[i].GetComponent<Slot>().Type = (int)SlotType.Car;
             }
             // Change sprites only, for the rest
             // 0 Walkable, 1 Nonwalkable, 7 Target, 8 Pipe
@@ -245,7 +245,7 @@ public class Board : MonoBehaviour
                 Slots[i].GetComponent<SpriteRenderer>().sprite = GetSprite(_level.Slots[i]);
                 Slots[i].GetComponent<Slot>().Pos = i;
                 Slots[i].GetComponent<Slot>().Type = _level.Slots[i];
-                if (_level.Slots[i] == 7)
+                if (_level.Slots[i] == (int)SlotType.Tunel)
                 {
                     // Targets and LastTargets get separate objects. TargetSoundsControl compares
                     // entries by reference.
@@ -281,15 +281,13 @@ public class Board : MonoBehaviour
     /// </summary>
     public void TargetSoundsControl()
     {
-        var Type = new List<int>();
         var TargetList = new List<TargetClass>();
         for (int i = 0; i < Targets.Count; i++)
         {
             for (int j = 0; j < LiveBoard.Slots.Count; j++)
             {
-                if (Targets[i].FirstPos == j && LiveBoard.Slots[j] == 2)
+                if (Targets[i].FirstPos == j && LiveBoard.Slots[j] == (int)SlotType.Car)
                 {
-                    Type.Add(LiveBoard.Slots[j]);
                     TargetList.Add(Targets[i]);
                 }
             }
@@ -310,9 +308,9 @@ public class Board : MonoBehaviour
         // 0 Walkable, 1 Nonwalkable, 2 Cars, 3 Left, 4 Right, 5 Up, 6 Down, 7 Target
         switch (id)
         {
-            case 0: return Sprite_Walkable;
-            case 1: return Sprite_NonWalkable;
-            case 2:
+            case (int)SlotType.Walkable: return Sprite_Walkable;
+            case (int)SlotType.NonWalkable: return Sprite_NonWalkable;
+            case (int)SlotType.Car:
                 // Four car sprites per pack, picked by level band. Numbers 1–9 use offset 0, 10–19
                 // use 1, 20–29 use 2, and 30 and up use 3. For example, pack 1 with Level 14
                 // (number 15) gives Cars[5].
@@ -332,12 +330,12 @@ public class Board : MonoBehaviour
                 {
                     return Cars[3 + (4 * GameManager.LevelPack)];
                 }
-            case 3: return Sprite_GearLeft;
-            case 4: return Sprite_GearRight;
-            case 5: return Sprite_GearUp;
-            case 6: return Sprite_GearDown;
-            case 7: return Sprite_Target;
-            case 8: return Sprite_Pipe;
+            case (int)SlotType.GearLeft: return Sprite_GearLeft;
+            case (int)SlotType.GearRight: return Sprite_GearRight;
+            case (int)SlotType.GearUp: return Sprite_GearUp;
+            case (int)SlotType.GearDown: return Sprite_GearDown;
+            case (int)SlotType.Tunel: return Sprite_Target;
+            case (int)SlotType.Pipe: return Sprite_Pipe;
             // Unknown codes draw as walkable.
             default:
                 return Sprite_Walkable;
@@ -350,12 +348,11 @@ public class Board : MonoBehaviour
         // Returns null if nothing matches.
         Transform t = Slots.FirstOrDefault(x =>
         {
-            bool _res = x != null
+            return x != null
             && x.GetComponent<Slot>().Pos == pos
-            && x.GetComponent<Slot>().Type != 0
-            && x.GetComponent<Slot>().Type != 1
-            && x.GetComponent<Slot>().Type != 7;
-            return _res;
+            && x.GetComponent<Slot>().Type != (int)SlotType.Walkable
+            && x.GetComponent<Slot>().Type != (int)SlotType.NonWalkable
+            && x.GetComponent<Slot>().Type != (int)SlotType.Tunel;
         });
 
         if (t == null)
