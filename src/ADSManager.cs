@@ -68,11 +68,7 @@ public class ADSManager : MonoBehaviour
 
     private void RequestInterstitial()
     {
-        string adUnitId;
-
-        adUnitId = AndroidInterstitialID_Admob;
-
-        interstitial_admob = new InterstitialAd(adUnitId);
+        interstitial_admob = new InterstitialAd(AndroidInterstitialID_Admob);
         interstitial_admob.OnAdClosed += (a, b) => { InterstitialOnClosed(); };
         interstitial_admob.LoadAd(request_admob);
     }
@@ -127,11 +123,7 @@ public class ADSManager : MonoBehaviour
 
     private void RequestBanner()
     {
-        string adUnitId;
-       
-        adUnitId = AndroidBannerID_Admob;
-
-        bannerView_admob = new BannerView(adUnitId, AdSize.SmartBanner, AdPosition.Bottom);
+        bannerView_admob = new BannerView(AndroidBannerID_Admob, AdSize.SmartBanner, AdPosition.Bottom);
         bannerView_admob.OnAdLoaded += BannerOnLoaded;
         bannerView_admob.OnAdClosed += BannerOnClosed;
         bannerView_admob.LoadAd(request_admob);
